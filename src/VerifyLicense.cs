@@ -5,6 +5,10 @@ namespace VerifyLicenseCS
 {
     public class VerifyLicense
     {
+        static VerifyLicense()
+        {
+            System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
+        }
         [DllImport("GetHDSerial.dll", CallingConvention = CallingConvention.Cdecl,
         CharSet = CharSet.Ansi)]
 
