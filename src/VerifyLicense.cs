@@ -124,17 +124,17 @@ namespace VerifyLicenseCS
             {
                 string sz = System.Text.Encoding.GetEncoding("gb2312").GetString(lic);
                 sz = sz.Trim('\0');
-                SaveConfig(sz);
-                DateTime dtime = DateTime.Now;
-                string sdate = dtime.ToString("yyyyMMdd");
-                SaveUseRecord(sz,sz+"|"+sdate, 0);
-                return ValidLicense(ver, sname);
+                return ValidLicense2(ver, sname, sz);
             }
             return -1;
         }
         public int ValidLicense2(int ver,string sname, string slic)
         {
-            return -1;
+            SaveConfig(slic);
+            DateTime dtime = DateTime.Now;
+            string sdate = dtime.ToString("yyyyMMdd");
+            SaveUseRecord(slic,slic+"|"+sdate, 0);
+            return ValidLicense(ver, sname);
         }
     }
 }
