@@ -40,7 +40,8 @@ int SaveUseRecord(const char *slicense, const char *str, int append)
     return fclose(f);
 }
 
-/* 0, with the first-use date in buf, when the record is slicense's and no date in it is later than curtime. */
+/* 0, with the first-use date in buf (64 bytes, as ValidLicenseEx gives), when the record is
+   slicense's and no date in it is later than curtime (a clock set back); else -1. */
 int CheckUseRecord(const char *slicense, const char *curtime, char *buf)
 {
     char first[1024], line[1024];

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Text;
 using Xunit;
@@ -30,7 +31,7 @@ namespace VerifyLicenseCS
             Assert.Equal("E1A", Encoding.Default.GetString(str));
         }
 
-        static byte[] Stamped(System.DateTime time)
+        static byte[] Stamped(DateTime time)
         {
             byte[] str = Encoding.Default.GetBytes("SERIAL9 " + time.ToString("yyyyMMddHHmmss"));
             Encrypt.EncryptStr(ref str);
@@ -40,10 +41,10 @@ namespace VerifyLicenseCS
         [Fact]
         public void DecryptStrPeriodAcceptsOnlyTheCurrentTime()
         {
-            byte[] now = Stamped(System.DateTime.Now);
+            byte[] now = Stamped(DateTime.Now);
             Assert.Equal(0, Encrypt.DecryptStrPeriod(ref now, 60));
             Assert.Equal("SERIAL9", Encoding.Default.GetString(now));
-            byte[] old = Stamped(System.DateTime.Now.AddHours(-1));
+            byte[] old = Stamped(DateTime.Now.AddHours(-1));
             Assert.Equal(-1, Encrypt.DecryptStrPeriod(ref old, 60));
         }
 
